@@ -1,0 +1,182 @@
+using System;
+using System.Collections;
+using System.Web;
+using System.Web.UI;
+using System.IO;
+using Sellafen.Web.Controls.Upload;
+
+namespace Sellafen.Web.Controls.Upload
+{
+	/// <summary>
+	/// Represents an uploaded file
+	/// </summary>
+	public class UploadFile
+	{
+        private string _FileName = string.Empty;
+        public string FileName
+	{
+        get
+        {
+            return _FileName;
+        }
+	}
+        private string __FilePath = string.Empty;
+        internal string InnerFilePath
+	{
+        get
+        {
+            return __FilePath;
+        }
+	}
+        private string _ContentType = string.Empty;
+        public string ContentType
+	{
+        get
+        {
+            return _ContentType;
+        }
+	}
+        private long _ContentLength = 0;
+
+        /// <summary>
+		/// Returns the size of uploaded file
+		/// </summary>
+        public long ContentLength
+	{
+        get
+        {
+            return _ContentLength;
+        }
+	}
+
+        internal UploadFile(string FileInfo)
+        {
+            if ((HttpContext.Current.Request["X-File-Id"] == null || HttpContext.Current.Request["X-File-Id"] == string.Empty))
+            {
+                throw new ArgumentNullException("X-File-Id", "Exception");
+            }
+            LosFormatter losFormatter = new LosFormatter();
+            try
+            {
+                object o = losFormatter.Deserialize(FileInfo);
+                Hashtable FileInfoHashtable = (Hashtable)o;
+                _ContentType = (string)FileInfoHashtable["ContentType"];
+                _FileName = (string)FileInfoHashtable["Filename"];
+                __FilePath = (string)FileInfoHashtable["FilePath"];
+            }
+            catch
+            {
+                return;
+            }
+            try{
+                FileInfo fi = new FileInfo(__FilePath);
+                _ContentLength = fi.Length; 
+            }catch(Exception ex){
+                Hashtable ChunkInfoHashtable = (Hashtable)losFormatter.Deserialize(HttpContext.Current.Request["X-Chunk-Hash"]);
+                string guid = (string)ChunkInfoHashtable["guid"];
+                if (guid != null)
+                {
+                    Progress progress = (Progress)HttpContext.Current.Application["Upload" + guid];
+                    progress.SetStatus(Progress.UploadStatusEnum.Error);
+                    HttpContext.Current.Application["Upload" + guid] = progress;
+                }
+		ClearTempFiles();
+		throw ex;
+	    }
+        }
+        /// <summary>
+        /// Save Uploaded file to new Location
+        /// </summary>
+        /// <param name="filename"></param>
+        public void SaveAs(string filename)
+        {
+            LosFormatter losFormatter = new LosFormatter();
+            object deserialized_info = losFormatter.Deserialize(HttpContext.Current.Request["X-Chunk-Hash"]);
+            Hashtable FileInfoHashtable = (Hashtable)deserialized_info;
+
+            string guid = (string)FileInfoHashtable["guid"];
+            string chunkscount = HttpContext.Current.Request["Chunks-Count"];
+
+            try
+            {
+                FileInfo fi = new FileInfo(__FilePath);
+                if (guid != null) {
+                    Progress progress = new Progress(guid);
+                    bool moving = true;
+                    foreach (string temp_file in ((Hashtable)losFormatter.Deserialize(chunkscount)).Values)
+                    {
+                        if (File.Exists(temp_file))
+                        {
+                            moving = true;
+                            break;
+                        }
+                    }
+                    if (moving)
+                    {
+                        progress.SetStatus(Progress.UploadStatusEnum.Moving);
+                    }
+                    HttpContext.Current.Application["Upload" + guid] = progress;
+                }
+                if (File.Exists(filename))
+                {
+                    File.Delete(filename);
+                }
+                string FilePath = Path.GetDirectoryName(filename);
+                if (!string.IsNullOrEmpty(FilePath) && !Directory.Exists(FilePath))
+                {
+                    Directory.CreateDirectory(FilePath);
+                }
+                fi.MoveTo(filename);
+                if (guid != null)
+                {
+                    Progress progress = (Progress)HttpContext.Current.Application["Upload" + guid];
+                    bool temp_files_left = false;
+                    foreach (string temp_file in ((Hashtable)losFormatter.Deserialize(chunkscount)).Values)
+                    {
+                        if (File.Exists(temp_file))
+                        {
+                            temp_files_left = true;
+                            break;
+                        }
+                    }
+                    if (!temp_files_left)
+                    {
+                        progress.SetStatus(Progress.UploadStatusEnum.Done);
+                    }
+                    HttpContext.Current.Application["Upload" + guid] = progress;
+                }
+            }
+            catch (Exception ex)
+            {
+                if (guid != null)
+                {
+                    Progress progress = (Progress)HttpContext.Current.Application["Upload" + guid];
+                    progress.SetStatus(Progress.UploadStatusEnum.Error);
+                    HttpContext.Current.Application["Upload" + guid] = progress;
+                }
+                ClearTempFiles();
+                throw ex;
+            }
+        }
+
+        private void ClearTempFiles()
+        {
+            string temp_files_string = HttpContext.Current.Request["Deletefiles"];
+            if (temp_files_string != null)
+            {
+                if (temp_files_string != "")
+                {
+                    LosFormatter losFormatter = new LosFormatter();
+                    Hashtable filenames = (Hashtable)losFormatter.Deserialize(temp_files_string);
+                    foreach (string filename in filenames.Values)
+                    {
+                        if (File.Exists(filename))
+                        {
+                            File.Delete(filename);
+                        }
+                    }
+                }
+            }
+        }
+	}
+}
