@@ -141,7 +141,7 @@ namespace Sellafen.Web.Controls.Upload
                     }
                     if (!temp_files_left)
                     {
-                        progress.SetStatus(Progress.UploadStatusEnum.Done);
+                        progress.SetStatus(Progress.UploadStatusEnum.Completed);
                     }
                     HttpContext.Current.Application["Upload" + guid] = progress;
                 }
