@@ -51,9 +51,9 @@ namespace Sellafen.Web.Controls.Upload
 
         internal UploadFile(string FileInfo)
         {
-            if ((HttpContext.Current.Request["X-File-Id"] == null || HttpContext.Current.Request["X-File-Id"] == string.Empty))
+            if ((HttpContext.Current.Request["VelriRaData"] == null || HttpContext.Current.Request["VelriRaData"] == string.Empty))
             {
-                throw new ArgumentNullException("X-File-Id", "Exception");
+                throw new ArgumentNullException("VelriRaData", "Exception");
             }
             LosFormatter losFormatter = new LosFormatter();
             try
@@ -72,8 +72,8 @@ namespace Sellafen.Web.Controls.Upload
                 FileInfo fi = new FileInfo(__FilePath);
                 _ContentLength = fi.Length; 
             }catch(Exception ex){
-                Hashtable ChunkInfoHashtable = (Hashtable)losFormatter.Deserialize(HttpContext.Current.Request["X-Chunk-Hash"]);
-                string guid = (string)ChunkInfoHashtable["guid"];
+                Hashtable ChunkInfoHashtable = (Hashtable)losFormatter.Deserialize(HttpContext.Current.Request["VelriRaData"]);
+                string guid = (string)ChunkInfoHashtable["UploadID"];
                 if (guid != null)
                 {
                     Progress progress = (Progress)HttpContext.Current.Application["Upload" + guid];
@@ -91,11 +91,11 @@ namespace Sellafen.Web.Controls.Upload
         public void SaveAs(string filename)
         {
             LosFormatter losFormatter = new LosFormatter();
-            object deserialized_info = losFormatter.Deserialize(HttpContext.Current.Request["X-Chunk-Hash"]);
+            object deserialized_info = losFormatter.Deserialize(HttpContext.Current.Request["VelriRaData"]);
             Hashtable FileInfoHashtable = (Hashtable)deserialized_info;
 
-            string guid = (string)FileInfoHashtable["guid"];
-            string chunkscount = HttpContext.Current.Request["Chunks-Count"];
+            string guid = (string)FileInfoHashtable["UploadID"];
+            string chunkscount = HttpContext.Current.Request["VelriRaData"];
 
             try
             {
@@ -161,7 +161,7 @@ namespace Sellafen.Web.Controls.Upload
 
         private void ClearTempFiles()
         {
-            string temp_files_string = HttpContext.Current.Request["Deletefiles"];
+            string temp_files_string = HttpContext.Current.Request["VelriRaData"];
             if (temp_files_string != null)
             {
                 if (temp_files_string != "")

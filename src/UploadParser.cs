@@ -143,7 +143,7 @@ namespace Sellafen.Web.Controls.Upload
 
 				string header = context.Request.ContentEncoding.GetString(Raw,endIndex + arrBoundary.Length + 2,idx - endIndex - arrBoundary.Length - 2);//just the header information!
 				int filenameStartPos = header.IndexOf("filename=");
-				if(filenameStartPos<=0 || header.Length-2-(filenameStartPos+12)<=1)
+				if(filenameStartPos<=0 || header.Length-2-(filenameStartPos+9)<=0)
 				{
 					//form item: keep its header
 					byte[] LB = new byte[this.prequestheader.Length + idx - endIndex];
@@ -155,7 +155,7 @@ namespace Sellafen.Web.Controls.Upload
 					continue;
 				}
 
-				filenameStartPos = filenameStartPos+12;
+				filenameStartPos = filenameStartPos+9;
 				string fileName = header.Substring(filenameStartPos+1,header.Length-(filenameStartPos+1)-1);//文件名
 				if(!writeToDisk || fileName==null || fileName == "")
 				{
@@ -184,15 +184,15 @@ namespace Sellafen.Web.Controls.Upload
 				string tempfileName =  System.IO.Path.Combine(pathToCheck, newfilename); 
 
 				string strFormName = header.Substring(0, filenameStartPos - 11);
-				string strContent = string.Intern("*TMP_CONTENT_DISPOSITION*) ")+strFormName + string.Intern("; CONTENT-TYPE=\"") + System.Environment.NewLine + System.Environment.NewLine;
+				string strContent = string.Intern("\r\n")+strFormName + string.Intern("; CONTENT-TYPE=\"") + System.Environment.NewLine + System.Environment.NewLine;
 				StringWriter sw=new StringWriter();
 				try
 				{
 					LosFormatter lFormatter = new LosFormatter();
 					Hashtable htTmp = new Hashtable();
-					htTmp.Add(string.Intern(StringTransformer.Transform("", 1607786994)),contentType.Substring(14,contentType.Length - 14).Trim());
-					htTmp.Add(string.Intern(StringTransformer.Transform("", 336582544)),fileName);
-					htTmp.Add(string.Intern("FILEPATH"),tempfileName);
+					htTmp.Add(string.Intern(StringTransformer.Transform("\uE235\uE95E\uF05A\uF75D\uFE4B\u0551\u0C54\u1331\u1A53\u2147\u2839", 1607786994)),contentType.Substring(14,contentType.Length - 14).Trim());
+					htTmp.Add(string.Intern(StringTransformer.Transform("\uD7D6\uDEF6\uE5F6\uECEC\uF3F2\uFAE2\u01EB\u08E0", 336582544)),fileName);
+					htTmp.Add(string.Intern("FilePath"),tempfileName);
 					lFormatter.Serialize(sw,htTmp);
 					strContent = strContent + sw.ToString();
 				}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -49,6 +50,32 @@ namespace AspnetUpload.Tests
 
         public string Get(string path) => Http.GetStringAsync(path).Result;
 
+        /// <summary>Posts the page back as a browser does: its hidden fields, then the parts, then its upload button.</summary>
+        public string Post(string page, params Part[] parts) => Send(page, Get(page), parts).Content.ReadAsStringAsync().Result;
+
+        public HttpResponseMessage Send(string page, string html, Part[] parts, Func<byte[], HttpContent> content = null)
+        {
+            var all = new List<Part>();
+            foreach (Match hidden in Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]*)\""))
+                all.Add(Part.Field(hidden.Groups[1].Value, Field(html, hidden.Groups[1].Value)));
+            all.AddRange(parts);
+            all.Add(Part.Field("UploadButton", "Upload"));
+            const string boundary = "----FormBoundary7MA4YWxkTrZu0gW";
+            var body = new MemoryStream();
+            foreach (Part part in all)
+            {
+                string head = "--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + part.Name + "\"" +
+                    (part.FileName == null ? "" : "; filename=\"" + part.FileName + "\"\r\nContent-Type: " + part.ContentType) + "\r\n\r\n";
+                body.Write(System.Text.Encoding.UTF8.GetBytes(head));
+                body.Write(part.Data);
+                body.Write("\r\n"u8);
+            }
+            body.Write(System.Text.Encoding.UTF8.GetBytes("--" + boundary + "--\r\n"));
+            HttpContent sent = (content ?? (bytes => new ByteArrayContent(bytes)))(body.ToArray());
+            sent.Headers.TryAddWithoutValidation("Content-Type", "multipart/form-data; boundary=" + boundary);
+            return Http.PostAsync(page, sent).Result;
+        }
+
         /// <summary>The value of a hidden field of a rendered page.</summary>
         public static string Field(string html, string name) =>
             WebUtility.HtmlDecode(Regex.Match(html, "name=\"" + name + "\"[^>]*value=\"([^\"]*)\"").Groups[1].Value);
@@ -59,6 +86,12 @@ namespace AspnetUpload.Tests
             Process.Start("kill", "-TERM " + apache.Id).WaitForExit();
             apache.WaitForExit(30000);
         }
+    }
+
+    public record Part(string Name, string FileName, string ContentType, byte[] Data)
+    {
+        public static Part Field(string name, string value) => new Part(name, null, null, System.Text.Encoding.UTF8.GetBytes(value));
+        public static Part File(string name, string fileName, string contentType, byte[] data) => new Part(name, fileName, contentType, data);
     }
 
     [CollectionDefinition("site")]
