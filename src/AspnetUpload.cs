@@ -616,7 +616,7 @@ namespace Sellafen.Web.Controls.Upload
 			}
 			else
 			{
-				RegisterProgressBar (UploadFolderName (), ButtonToUpload);
+				RegisterProgressBar (UploadFolderName () + "UploadStatus.aspx", ButtonToUpload);
 			}
 		}
 
@@ -655,7 +655,7 @@ namespace Sellafen.Web.Controls.Upload
 			}
 			else
 			{
-				RegisterProgressBar (UploadFolderName (), ButtonToUpload);
+				RegisterProgressBar (UploadFolderName () + "UploadStatus.aspx", ButtonToUpload);
 			}
 		}
 
@@ -694,7 +694,7 @@ namespace Sellafen.Web.Controls.Upload
 			}
 			else
 			{
-				RegisterProgressBar (UploadFolderName (), ButtonToUpload);
+				RegisterProgressBar (UploadFolderName () + "UploadStatus.aspx", ButtonToUpload);
 			}
 		}
 
@@ -741,7 +741,7 @@ namespace Sellafen.Web.Controls.Upload
 			}
 			else
 			{
-				RegisterProgressBar (UploadFolderName (), ButtonToUpload, validateFunction);
+				RegisterProgressBar (UploadFolderName () + "UploadStatus.aspx", ButtonToUpload, validateFunction);
 			}
 		}
 
@@ -788,7 +788,7 @@ namespace Sellafen.Web.Controls.Upload
 			}
 			else
 			{
-				RegisterProgressBar (UploadFolderName (), ButtonToUpload, validateFunction);
+				RegisterProgressBar (UploadFolderName () + "UploadStatus.aspx", ButtonToUpload, validateFunction);
 			}
 		}
 
@@ -835,7 +835,7 @@ namespace Sellafen.Web.Controls.Upload
 			}
 			else
 			{
-				RegisterProgressBar (UploadFolderName (), ButtonToUpload, validateFunction);
+				RegisterProgressBar (UploadFolderName () + "UploadStatus.aspx", ButtonToUpload, validateFunction);
 			}
 		}
 
@@ -1217,7 +1217,7 @@ namespace Sellafen.Web.Controls.Upload
 				Hashtable list = (Hashtable)fmt.Deserialize (HttpContext.Current.Request["VelriRaData"]);
 
 				HttpApplicationState states = HttpContext.Current.Application;
-				states.Remove ("VelriRaStatus" + list["UploadID"].ToString ());
+				states.Remove ("Progress" + list["UploadID"].ToString ());
 			}
 		}
 		#endregion

@@ -76,9 +76,9 @@ namespace Sellafen.Web.Controls.Upload
                 string guid = (string)ChunkInfoHashtable["UploadID"];
                 if (guid != null)
                 {
-                    Progress progress = (Progress)HttpContext.Current.Application["Upload" + guid];
+                    Progress progress = (Progress)HttpContext.Current.Application["Progress" + guid];
                     progress.SetStatus(Progress.UploadStatusEnum.Error);
-                    HttpContext.Current.Application["Upload" + guid] = progress;
+                    HttpContext.Current.Application["Progress" + guid] = progress;
                 }
 		ClearTempFiles();
 		throw ex;
@@ -115,7 +115,7 @@ namespace Sellafen.Web.Controls.Upload
                     {
                         progress.SetStatus(Progress.UploadStatusEnum.Moving);
                     }
-                    HttpContext.Current.Application["Upload" + guid] = progress;
+                    HttpContext.Current.Application["Progress" + guid] = progress;
                 }
                 if (File.Exists(filename))
                 {
@@ -129,7 +129,7 @@ namespace Sellafen.Web.Controls.Upload
                 fi.MoveTo(filename);
                 if (guid != null)
                 {
-                    Progress progress = (Progress)HttpContext.Current.Application["Upload" + guid];
+                    Progress progress = (Progress)HttpContext.Current.Application["Progress" + guid];
                     bool temp_files_left = false;
                     foreach (string temp_file in ((Hashtable)losFormatter.Deserialize(chunkscount)).Values)
                     {
@@ -143,16 +143,16 @@ namespace Sellafen.Web.Controls.Upload
                     {
                         progress.SetStatus(Progress.UploadStatusEnum.Completed);
                     }
-                    HttpContext.Current.Application["Upload" + guid] = progress;
+                    HttpContext.Current.Application["Progress" + guid] = progress;
                 }
             }
             catch (Exception ex)
             {
                 if (guid != null)
                 {
-                    Progress progress = (Progress)HttpContext.Current.Application["Upload" + guid];
+                    Progress progress = (Progress)HttpContext.Current.Application["Progress" + guid];
                     progress.SetStatus(Progress.UploadStatusEnum.Error);
-                    HttpContext.Current.Application["Upload" + guid] = progress;
+                    HttpContext.Current.Application["Progress" + guid] = progress;
                 }
                 ClearTempFiles();
                 throw ex;

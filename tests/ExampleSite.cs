@@ -85,6 +85,8 @@ namespace AspnetUpload.Tests
             Http.Dispose();
             Process.Start("kill", "-TERM " + apache.Id).WaitForExit();
             apache.WaitForExit(30000);
+            Directory.Delete(Folder, true);
+            File.Delete(Folder + ".log");
         }
     }
 
