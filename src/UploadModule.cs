@@ -78,8 +78,8 @@ namespace Sellafen.Web.Controls.Upload
 				state[progressKey] = progress;
 			}
 
-			context.Items["ConfigInfo4AspnetUpload"] = new Hashtable ();
-			Hashtable files = (Hashtable)context.Items["ConfigInfo4AspnetUpload"];
+			Hashtable files = new Hashtable ();
+			context.Items["ConfigInfo4AspnetUpload"] = files;
 			MemoryStream body = new MemoryStream ();
 			UploadParser parser = new UploadParser (new byte[0], arrBoundary, null, UploadParser.FileStatus.Disk, UploadParser.ReadState.Reading, uploadFolder, writeToDisk, context, String.Empty);
 			while (chunk.Length > 0)
