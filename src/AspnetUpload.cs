@@ -1189,13 +1189,12 @@ namespace Sellafen.Web.Controls.Upload
 
 		private void AspnetUpload_Unload (object sender, EventArgs e)
 		{
-			LosFormatter fmt = new LosFormatter ();
 			HttpContext context = HttpContext.Current;
 
-			string strObj;
-			if ((strObj = context.Request["VelriRaData"]) != null && strObj != "")
+			// the temp files that UploadModule wrote for this request, not the posted field
+			Hashtable files;
+			if ((files = (Hashtable)context.Items["ConfigInfo4AspnetUpload"]) != null)
 			{
-				Hashtable files = (Hashtable)fmt.Deserialize (strObj);
 				IDictionaryEnumerator en = files.GetEnumerator ();
 
 				while (en.MoveNext ())
@@ -1214,7 +1213,7 @@ namespace Sellafen.Web.Controls.Upload
 
 			if (uploadID == String.Empty)
 			{
-				Hashtable list = (Hashtable)fmt.Deserialize (HttpContext.Current.Request["VelriRaData"]);
+				Hashtable list = (Hashtable)context.Items["ConfigInfo4AspnetUpload"];
 
 				HttpApplicationState states = HttpContext.Current.Application;
 				states.Remove ("Progress" + list["UploadID"].ToString ());

@@ -72,7 +72,7 @@ namespace Sellafen.Web.Controls.Upload
                 FileInfo fi = new FileInfo(__FilePath);
                 _ContentLength = fi.Length; 
             }catch(Exception ex){
-                Hashtable ChunkInfoHashtable = (Hashtable)losFormatter.Deserialize(HttpContext.Current.Request["VelriRaData"]);
+                Hashtable ChunkInfoHashtable = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
                 string guid = (string)ChunkInfoHashtable["UploadID"];
                 if (guid != null)
                 {
@@ -90,12 +90,10 @@ namespace Sellafen.Web.Controls.Upload
         /// <param name="filename"></param>
         public void SaveAs(string filename)
         {
-            LosFormatter losFormatter = new LosFormatter();
-            object deserialized_info = losFormatter.Deserialize(HttpContext.Current.Request["VelriRaData"]);
-            Hashtable FileInfoHashtable = (Hashtable)deserialized_info;
+            // the temp files and the UploadID that UploadModule kept for this request, not the posted field
+            Hashtable FileInfoHashtable = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
 
             string guid = (string)FileInfoHashtable["UploadID"];
-            string chunkscount = HttpContext.Current.Request["VelriRaData"];
 
             try
             {
@@ -103,7 +101,7 @@ namespace Sellafen.Web.Controls.Upload
                 if (guid != null) {
                     Progress progress = new Progress(guid);
                     bool moving = true;
-                    foreach (string temp_file in ((Hashtable)losFormatter.Deserialize(chunkscount)).Values)
+                    foreach (string temp_file in FileInfoHashtable.Values)
                     {
                         if (File.Exists(temp_file))
                         {
@@ -131,7 +129,7 @@ namespace Sellafen.Web.Controls.Upload
                 {
                     Progress progress = (Progress)HttpContext.Current.Application["Progress" + guid];
                     bool temp_files_left = false;
-                    foreach (string temp_file in ((Hashtable)losFormatter.Deserialize(chunkscount)).Values)
+                    foreach (string temp_file in FileInfoHashtable.Values)
                     {
                         if (File.Exists(temp_file))
                         {
@@ -166,8 +164,8 @@ namespace Sellafen.Web.Controls.Upload
             {
                 if (temp_files_string != "")
                 {
-                    LosFormatter losFormatter = new LosFormatter();
-                    Hashtable filenames = (Hashtable)losFormatter.Deserialize(temp_files_string);
+                    // the temp files that UploadModule wrote for this request, not the posted field
+                    Hashtable filenames = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
                     foreach (string filename in filenames.Values)
                     {
                         if (File.Exists(filename))
