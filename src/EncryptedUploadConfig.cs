@@ -3,6 +3,7 @@ using System.Collections.Specialized;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web;
+using System.Web.Security;
 
 using System.Data;
 using System.Web.UI;
@@ -13,7 +14,6 @@ namespace Sellafen.Web.Controls.Upload
 	internal class EncryptedUploadConfig:System.Collections.Specialized.NameValueCollection
 	{	
 		private const string ConfigName = "ConfigInfo4AspnetUpload";
-		private readonly byte[] IV = new byte[8]{ 240, 3, 45, 29, 0, 76, 173, 59 };
 		public EncryptedUploadConfig(){}
 		public EncryptedUploadConfig(string encryptedString)
 		{
@@ -32,23 +32,15 @@ namespace Sellafen.Web.Controls.Upload
 		}
 		private string EncryptToBase64FromString(string inStr)
 		{
-			byte[] inputByteArray = Encoding.ASCII.GetBytes(inStr);
-			TripleDESCryptoServiceProvider cs = new TripleDESCryptoServiceProvider();
-			MD5CryptoServiceProvider md5hash = new MD5CryptoServiceProvider();
-			cs.Key = md5hash.ComputeHash(Encoding.ASCII.GetBytes("YOUR_ENCRYPTION_KEY"));
-			cs.IV = IV;
-			ICryptoTransform ct = cs.CreateEncryptor();
-			return Convert.ToBase64String(ct.TransformFinalBlock(inputByteArray,0,inputByteArray.Length));
+			byte[] inputByteArray = Encoding.UTF8.GetBytes(inStr);
+			// the site's machine key encrypts and signs it (as hex), so that a changed string is refused;
+			// Mono's MachineKey.Protect lets changed strings through, Encode with All does not
+			return MachineKey.Encode(inputByteArray, MachineKeyProtection.All);
 		}
 		private string DecryptToStringFromBase64(string str4decrypt)
 		{
-			byte[] 	inByteArray = Convert.FromBase64String(str4decrypt);
-			TripleDESCryptoServiceProvider cs = new TripleDESCryptoServiceProvider();
-			MD5CryptoServiceProvider md5hash = new MD5CryptoServiceProvider();
-			cs.Key = md5hash.ComputeHash(Encoding.ASCII.GetBytes("YOUR_ENCRYPTION_KEY"));
-			cs.IV = IV;
-			ICryptoTransform ct = cs.CreateDecryptor();
-			return Encoding.ASCII.GetString(ct.TransformFinalBlock(inByteArray,0,inByteArray.Length));
+			byte[] 	inByteArray = MachineKey.Decode(str4decrypt, MachineKeyProtection.All);
+			return Encoding.UTF8.GetString(inByteArray);
 		}
 
 		private void ParseStringAsNVC(string str)
@@ -56,7 +48,7 @@ namespace Sellafen.Web.Controls.Upload
 			string[] allKeys = str.Split(new char[]{'&'});
 			for (int i=0;i<allKeys.Length-1;i++)
 			{	
-				this.Add(allKeys[i].Substring(0, allKeys[i].IndexOf("=")), allKeys[i].Substring(allKeys[i].IndexOf("=")+1));
+				this.Add(HttpUtility.UrlDecode(allKeys[i].Substring(0, allKeys[i].IndexOf("="))), HttpUtility.UrlDecode(allKeys[i].Substring(allKeys[i].IndexOf("=")+1)));
 			}
 		}
 
@@ -65,9 +57,9 @@ namespace Sellafen.Web.Controls.Upload
 			StringBuilder sb = new StringBuilder();
 			foreach(string strKey in this.AllKeys)
 			{
-				sb.Append(strKey );
+				sb.Append(HttpUtility.UrlEncode(strKey));
 				sb.Append((char)61);
-				sb.Append(this[strKey]);
+				sb.Append(HttpUtility.UrlEncode(this[strKey]));
 				sb.Append('&');
 			}
 			return sb.ToString();
