@@ -66,9 +66,10 @@ namespace Sellafen.Web.Controls.Upload
 			{
 				TimeSpan span = TimeSpan.MaxValue;
 				double second = this._TotalLength - this._ReceivedLength;
-				if(second>0)
+				double speed = this.Speed;
+				if(second>0 && speed>0)//no speed before the first bytes: the time left is not known yet
 				{
-					int s = (int)Math.Round(((double)(this._TotalLength - this._ReceivedLength))/this.Speed,0);
+					int s = (int)Math.Round(((double)(this._TotalLength - this._ReceivedLength))/speed,0);
 					span = new TimeSpan(0,0,s);
 				}
 				return span;

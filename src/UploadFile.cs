@@ -76,7 +76,7 @@ namespace Sellafen.Web.Controls.Upload
                 string guid = (string)ChunkInfoHashtable["UploadID"];
                 if (guid != null)
                 {
-                    Progress progress = (Progress)HttpContext.Current.Application["Progress" + guid];
+                    Progress progress = new Progress(guid);
                     progress.SetStatus(Progress.UploadStatusEnum.Error);
                     HttpContext.Current.Application["Progress" + guid] = progress;
                 }
