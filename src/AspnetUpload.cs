@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Reflection;
-using System.Resources;
 using System.IO;
 using System.Web;
 using System.Web.UI;
@@ -15,8 +14,8 @@ namespace Sellafen.Web.Controls.Upload
 	{
 		private string UploadFolderName ()
 		{
-			Assembly asmbly = typeof (AspnetUpload).Assembly;
-			Version asmblyName = asmbly.GetName ().Version;
+			Assembly assembly = typeof (AspnetUpload).Assembly;
+			Version version = assembly.GetName ().Version;
 			/* Get the Application Path */
 			String path = HttpContext.Current.Request.ApplicationPath;
 
@@ -25,15 +24,15 @@ namespace Sellafen.Web.Controls.Upload
 				path += "/";
 			}
 
-			String uploadPath =  path + "AspnetUpload" + asmblyName.Major + "_" + asmblyName.Minor + "/";
+			String uploadPath =  path + "AspnetUpload" + version.Major + "_" + version.Minor + "/";
 
 			return uploadPath;
 		}
 
 		private string UploadVariableFolderName ()
 		{
-			Assembly asmbly = typeof (AspnetUpload).Assembly;
-			Version asmblyName = asmbly.GetName ().Version;
+			Assembly assembly = typeof (AspnetUpload).Assembly;
+			Version version = assembly.GetName ().Version;
 			/* Get the Application Path */
 			String path = HttpContext.Current.Request.ApplicationPath;
 			while (!path.EndsWith ("/"))
@@ -41,13 +40,13 @@ namespace Sellafen.Web.Controls.Upload
 				path += "/";
 			}
 
-			String uploadPath =  path + "AspnetUpload" + asmblyName.Major + "_" + asmblyName.Minor + "/{0}/";
+			String uploadPath =  path + "AspnetUpload" + version.Major + "_" + version.Minor + "/{0}/";
 
 			return uploadPath;
 		}
 
 		private string strScript = @"<script language=""jscript"">function AspnetUpload_onClick(obj){window.open(obj.href+ ""&doNTFun=1&pmf1oY=le"" +obj.getAttribute(""pmf1oY""),""AspnetUpload_Win""+obj.getAttribute(""pmf1oY""),""dependent=yes,help=no,status=no,toolbar=no,width=720,height=430"");return false;}</script>";
-		private string strModelessSciprt = @"<script language=""jscript"">function AspnetUpload_onClick(obj){window.showModelessDialog(obj.href+ ""&doNTFun=1&pmf1oY=le"" +obj.getAttribute(""pmf1oY""),""AspnetUpload_Win"" + obj.getAttribute(""pmf1oY""),""help: no; toolbar=no; status:no;status=no;dialogheight:400px;dialogwidth:720px"");return false;}</script>";
+		private string strModelessScript = @"<script language=""jscript"">function AspnetUpload_onClick(obj){window.showModelessDialog(obj.href+ ""&doNTFun=1&pmf1oY=le"" +obj.getAttribute(""pmf1oY""),""AspnetUpload_Win"" + obj.getAttribute(""pmf1oY""),""help: no; toolbar=no; status:no;status=no;dialogheight:400px;dialogwidth:720px"");return false;}</script>";
 		private string uploadID = String.Empty;
 		private bool serverResolved = false;
 		private string uploadFolder = String.Empty;
@@ -107,25 +106,23 @@ namespace Sellafen.Web.Controls.Upload
 				}
 		}
 
-		#region Load Suoport File From Local Disk
+		#region Load Support File From Local Disk
 		internal void ExtractScriptResource ()
 		{
-			Assembly asmbly = typeof (AspnetUpload).Assembly;
-			ResourceManager resManager = new ResourceManager (this.GetType ());
-			Type type = typeof (AspnetUpload);
-			Version asmblyName = asmbly.GetName ().Version;
-			string strFolderPath = System.IO.Path.Combine (HttpContext.Current.Request.PhysicalApplicationPath, "AspnetUpload" + asmblyName.Major.ToString() + "_" + asmblyName.Minor.ToString ());
+			Assembly assembly = typeof (AspnetUpload).Assembly;
+			Version version = assembly.GetName ().Version;
+			string strFolderPath = System.IO.Path.Combine (HttpContext.Current.Request.PhysicalApplicationPath, "AspnetUpload" + version.Major + "_" + version.Minor);
 			
 			if (!System.IO.Directory.Exists (strFolderPath))
 			{
-				System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory (strFolderPath);
+				System.IO.Directory.CreateDirectory (strFolderPath);
 			}
 
 			strFolderPath = System.IO.Path.Combine (strFolderPath, "AspnetUploadV1.1.dll");
 
 			if (!System.IO.File.Exists (strFolderPath))
 			{
-				Stream s = asmbly.GetManifestResourceStream (type, "AspnetUploadV1.1.dll");
+				Stream s = assembly.GetManifestResourceStream (typeof (AspnetUpload), "AspnetUploadV1.1.dll");
 				byte[] data = new byte[s.Length];
 				s.Read(data, 0, data.Length);
 				s.Close();
@@ -218,8 +215,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 			
-			string strUploadIdGuid = Guid.NewGuid().ToString();
-			this.uploadID = strUploadIdGuid;
+			this.uploadID = Guid.NewGuid ().ToString ();
 
 			Page pg = (Page)HttpContext.Current.Handler;
 
@@ -251,8 +247,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 			
-			string strUploadIdGuid = Guid.NewGuid().ToString();
-			this.uploadID = strUploadIdGuid;
+			this.uploadID = Guid.NewGuid ().ToString ();
 
 			Page pg = (Page)HttpContext.Current.Handler;
 
@@ -292,8 +287,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 			
-			string strUploadIdGuid = Guid.NewGuid().ToString();
-			this.uploadID = strUploadIdGuid;
+			this.uploadID = Guid.NewGuid ().ToString ();
 
 			Page pg = (Page)HttpContext.Current.Handler;
 
@@ -333,8 +327,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 			
-			string strUploadIdGuid = Guid.NewGuid().ToString();
-			this.uploadID = strUploadIdGuid;
+			this.uploadID = Guid.NewGuid ().ToString ();
 
 			Page pg = (Page)HttpContext.Current.Handler;
 
@@ -598,7 +591,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -638,7 +631,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -677,7 +670,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -717,7 +710,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}				
 
 					StringBuilder sbr = new StringBuilder ();
@@ -764,7 +757,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -811,7 +804,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 					
 					StringBuilder sbr = new StringBuilder ();
@@ -858,7 +851,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -898,7 +891,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -936,7 +929,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 					
 					StringBuilder sbr = new StringBuilder ();
@@ -976,7 +969,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -1024,7 +1017,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -1072,7 +1065,7 @@ namespace Sellafen.Web.Controls.Upload
 				{
 					if (!pg.IsStartupScriptRegistered ("AspnetUploadV1.1.ProgressBar"))
 					{
-						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessSciprt);
+						pg.RegisterStartupScript ("AspnetUploadV1.1.ProgressBar", this.strModelessScript);
 					}
 
 					StringBuilder sbr = new StringBuilder ();
@@ -1113,7 +1106,6 @@ namespace Sellafen.Web.Controls.Upload
 			if ((key = req.Form[Name]) != null && key != "")
 			{
 				UploadFile upl;
-				long tmplong;
 
 				if (key.IndexOf (',') > -1)
 				{
@@ -1122,7 +1114,7 @@ namespace Sellafen.Web.Controls.Upload
 						if (val.Trim () != String.Empty)
 						{
 							upl = new UploadFile (val);
-							if ((tmplong = upl.ContentLength) > 0)
+							if (upl.ContentLength > 0)
 							{
 								ufc.Add (upl);
 							}
@@ -1132,7 +1124,7 @@ namespace Sellafen.Web.Controls.Upload
 				else
 				{
 					upl = new UploadFile (key);
-					if ((tmplong = upl.ContentLength) > 0)
+					if (upl.ContentLength > 0)
 					{
 						ufc.Add (upl);
 					}
@@ -1147,7 +1139,7 @@ namespace Sellafen.Web.Controls.Upload
 			UploadFileCollection ufc = GetUploadFiles (Name);
 			if (ufc.Count > 0)
 			{
-				return (UploadFile)ufc[0];
+				return ufc[0];
 			}
 
 			return null;
@@ -1177,11 +1169,11 @@ namespace Sellafen.Web.Controls.Upload
 			{
 				if (controls.Current is HtmlForm)
 				{
-					HtmlForm method = (HtmlForm)controls.Current;
+					HtmlForm form = (HtmlForm)controls.Current;
 
-					if (method.Enctype == "")
+					if (form.Enctype == "")
 					{
-						method.Enctype = "multipart/form-data";
+						form.Enctype = "multipart/form-data";
 					}
 				}
 			}
@@ -1191,7 +1183,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			HttpContext context = HttpContext.Current;
 
-			// the temp files that UploadModule wrote for this request, not the posted field
+			// the temp files that UploadModule wrote for this request
 			Hashtable files;
 			if ((files = (Hashtable)context.Items["ConfigInfo4AspnetUpload"]) != null)
 			{
