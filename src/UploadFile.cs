@@ -20,12 +20,12 @@ namespace Sellafen.Web.Controls.Upload
             return _FileName;
         }
 	}
-        private string __FilePath = string.Empty;
+        private string _FilePath = string.Empty;
         internal string InnerFilePath
 	{
         get
         {
-            return __FilePath;
+            return _FilePath;
         }
 	}
         private string _ContentType = string.Empty;
@@ -49,7 +49,7 @@ namespace Sellafen.Web.Controls.Upload
         }
 	}
 
-        internal UploadFile(string FileInfo)
+        internal UploadFile(string SerializedDescription)
         {
             if ((HttpContext.Current.Request["VelriRaData"] == null || HttpContext.Current.Request["VelriRaData"] == string.Empty))
             {
@@ -58,22 +58,21 @@ namespace Sellafen.Web.Controls.Upload
             LosFormatter losFormatter = new LosFormatter();
             try
             {
-                object o = losFormatter.Deserialize(FileInfo);
-                Hashtable FileInfoHashtable = (Hashtable)o;
+                Hashtable FileInfoHashtable = (Hashtable)losFormatter.Deserialize(SerializedDescription);
                 _ContentType = (string)FileInfoHashtable["ContentType"];
                 _FileName = (string)FileInfoHashtable["Filename"];
-                __FilePath = (string)FileInfoHashtable["FilePath"];
+                _FilePath = (string)FileInfoHashtable["FilePath"];
             }
             catch
             {
                 return;
             }
             try{
-                FileInfo fi = new FileInfo(__FilePath);
+                FileInfo fi = new FileInfo(_FilePath);
                 _ContentLength = fi.Length; 
             }catch(Exception ex){
-                Hashtable ChunkInfoHashtable = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
-                string guid = (string)ChunkInfoHashtable["UploadID"];
+                Hashtable TempFilesHashtable = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
+                string guid = (string)TempFilesHashtable["UploadID"];
                 if (guid != null)
                 {
                     Progress progress = new Progress(guid);
@@ -90,18 +89,18 @@ namespace Sellafen.Web.Controls.Upload
         /// <param name="filename"></param>
         public void SaveAs(string filename)
         {
-            // the temp files and the UploadID that UploadModule kept for this request, not the posted field
-            Hashtable FileInfoHashtable = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
+            // the temp files and the UploadID that UploadModule kept for this request
+            Hashtable TempFilesHashtable = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
 
-            string guid = (string)FileInfoHashtable["UploadID"];
+            string guid = (string)TempFilesHashtable["UploadID"];
 
             try
             {
-                FileInfo fi = new FileInfo(__FilePath);
+                FileInfo fi = new FileInfo(_FilePath);
                 if (guid != null) {
                     Progress progress = new Progress(guid);
                     bool moving = true;
-                    foreach (string temp_file in FileInfoHashtable.Values)
+                    foreach (string temp_file in TempFilesHashtable.Values)
                     {
                         if (File.Exists(temp_file))
                         {
@@ -119,17 +118,17 @@ namespace Sellafen.Web.Controls.Upload
                 {
                     File.Delete(filename);
                 }
-                string FilePath = Path.GetDirectoryName(filename);
-                if (!string.IsNullOrEmpty(FilePath) && !Directory.Exists(FilePath))
+                string FolderPath = Path.GetDirectoryName(filename);
+                if (!string.IsNullOrEmpty(FolderPath) && !Directory.Exists(FolderPath))
                 {
-                    Directory.CreateDirectory(FilePath);
+                    Directory.CreateDirectory(FolderPath);
                 }
                 fi.MoveTo(filename);
                 if (guid != null)
                 {
                     Progress progress = (Progress)HttpContext.Current.Application["Progress" + guid];
                     bool temp_files_left = false;
-                    foreach (string temp_file in FileInfoHashtable.Values)
+                    foreach (string temp_file in TempFilesHashtable.Values)
                     {
                         if (File.Exists(temp_file))
                         {
@@ -164,7 +163,7 @@ namespace Sellafen.Web.Controls.Upload
             {
                 if (temp_files_string != "")
                 {
-                    // the temp files that UploadModule wrote for this request, not the posted field
+                    // the temp files that UploadModule wrote for this request
                     Hashtable filenames = (Hashtable)HttpContext.Current.Items["ConfigInfo4AspnetUpload"];
                     foreach (string filename in filenames.Values)
                     {
