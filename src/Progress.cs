@@ -6,7 +6,6 @@ using System.Threading;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using System.Management;
 namespace Sellafen.Web.Controls.Upload
 {
 	public class Progress
@@ -50,12 +49,12 @@ namespace Sellafen.Web.Controls.Upload
 			get
 			{
 				TimeSpan span = DateTime.Now-this._StartTime;
-				double f = span.TotalSeconds;
-				if(f==0 && this._ReceivedLength==this._TotalLength)//如果上传的是0byte文件,且立即完成
-					f = 1.0;
+				double seconds = span.TotalSeconds;
+				if(seconds==0 && this._ReceivedLength==this._TotalLength)//a 0-byte file that completed at once
+					seconds = 1.0;
 				double s = 0;
-				if(f>0)//prevent divide zero error
-					s = this._ReceivedLength/f;
+				if(seconds>0)//prevent divide zero error
+					s = this._ReceivedLength/seconds;
 				s = Math.Round(s,2);
 				return s;
 			}
@@ -65,11 +64,11 @@ namespace Sellafen.Web.Controls.Upload
 			get
 			{
 				TimeSpan span = TimeSpan.MaxValue;
-				double second = this._TotalLength - this._ReceivedLength;
+				double left = this._TotalLength - this._ReceivedLength;
 				double speed = this.Speed;
-				if(second>0 && speed>0)//no speed before the first bytes: the time left is not known yet
+				if(left>0 && speed>0)//no speed before the first bytes: the time left is not known yet
 				{
-					int s = (int)Math.Round(((double)(this._TotalLength - this._ReceivedLength))/speed,0);
+					int s = (int)Math.Round(left/speed,0);
 					span = new TimeSpan(0,0,s);
 				}
 				return span;
@@ -94,16 +93,16 @@ namespace Sellafen.Web.Controls.Upload
 		public Progress(string UploadID)
 		{
 			this._ConnectionID = UploadID;			
-			Progress tempss=(Progress)HttpContext.Current.Application["Progress"+UploadID];
-			if(tempss !=null)
+			Progress stored=(Progress)HttpContext.Current.Application["Progress"+UploadID];
+			if(stored !=null)
 			{
-				this._TotalLength = tempss.TotalLength;
-				this._ReceivedLength = tempss.ReceivedLength;
-				this._Percent = tempss.Percent;
-				this._UploadStatus = tempss.UploadStatus;
-				this._StartTime = tempss.StartTime;
-				this._fileName = tempss.FileName;
-				this._count = tempss.FileCount;
+				this._TotalLength = stored.TotalLength;
+				this._ReceivedLength = stored.ReceivedLength;
+				this._Percent = stored.Percent;
+				this._UploadStatus = stored.UploadStatus;
+				this._StartTime = stored.StartTime;
+				this._fileName = stored.FileName;
+				this._count = stored.FileCount;
 			}
 			else
 			{
@@ -125,12 +124,12 @@ namespace Sellafen.Web.Controls.Upload
 			string formattedstring = string.Empty;
 			if(size>=1024*1024)
 			{
-				formattedstring = Math.Round((double)size/(1024*1024),2)+" MB";
+				formattedstring = Math.Round(size/(1024*1024),2)+" MB";
 			}
 			else
 			{
 				if(size>=1024)
-					formattedstring = Math.Round((double)size/1024,2)+" KB";				
+					formattedstring = Math.Round(size/1024,2)+" KB";				
 				else
 					formattedstring = size+" byte";		
 			}
