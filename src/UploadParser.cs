@@ -48,10 +48,6 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			this.prequestheader = new byte[0];
 			this.postrequestheader = new byte[0];
-			this.m_filestream = null;
-			this.currFileName="";
-			this.m_fstatus=FileStatus.Disk;
-			this.rstatus=UploadParser.ReadState.Reading;
 			this.currFileName=currFileName;
 			this.m_filestream=fstream;
 			this.m_fstatus=fstatus;
@@ -156,7 +152,7 @@ namespace Sellafen.Web.Controls.Upload
 				}
 
 				filenameStartPos = filenameStartPos+9;
-				string fileName = header.Substring(filenameStartPos+1,header.Length-(filenameStartPos+1)-1);//文件名
+				string fileName = header.Substring(filenameStartPos+1,header.Length-(filenameStartPos+1)-1);//file name
 				if(!writeToDisk || fileName==null || fileName == "")
 				{
 					this.rstatus = ReadState.Finished;
@@ -184,16 +180,16 @@ namespace Sellafen.Web.Controls.Upload
 				string tempfileName =  System.IO.Path.Combine(pathToCheck, newfilename); 
 
 				string strFormName = header.Substring(0, filenameStartPos - 11);
-				string strContent = string.Intern("\r\n")+strFormName + string.Intern("; CONTENT-TYPE=\"") + System.Environment.NewLine + System.Environment.NewLine;
+				string strContent = "\r\n"+strFormName + "; CONTENT-TYPE=\"" + System.Environment.NewLine + System.Environment.NewLine;
 				StringWriter sw=new StringWriter();
 				try
 				{
 					LosFormatter lFormatter = new LosFormatter();
-					Hashtable htTmp = new Hashtable();
-					htTmp.Add(string.Intern(StringTransformer.Transform("\uE235\uE95E\uF05A\uF75D\uFE4B\u0551\u0C54\u1331\u1A53\u2147\u2839", 1607786994)),contentType.Substring(14,contentType.Length - 14).Trim());
-					htTmp.Add(string.Intern(StringTransformer.Transform("\uD7D6\uDEF6\uE5F6\uECEC\uF3F2\uFAE2\u01EB\u08E0", 336582544)),fileName);
-					htTmp.Add(string.Intern("FilePath"),tempfileName);
-					lFormatter.Serialize(sw,htTmp);
+					Hashtable description = new Hashtable();
+					description.Add(StringTransformer.Transform("\uE235\uE95E\uF05A\uF75D\uFE4B\u0551\u0C54\u1331\u1A53\u2147\u2839", 1607786994),contentType.Substring(14,contentType.Length - 14).Trim());
+					description.Add(StringTransformer.Transform("\uD7D6\uDEF6\uE5F6\uECEC\uF3F2\uFAE2\u01EB\u08E0", 336582544),fileName);
+					description.Add("FilePath",tempfileName);
+					lFormatter.Serialize(sw,description);
 					strContent = strContent + sw.ToString();
 				}
 				finally
@@ -208,11 +204,11 @@ namespace Sellafen.Web.Controls.Upload
 				this.m_fstatus = FileStatus.Memory;
 				context.Items["ParserState"]=this.m_fstatus;
 
-				Hashtable htFiles = (Hashtable)context.Items[string.Intern("ConfigInfo4AspnetUpload")];
+				Hashtable htFiles = (Hashtable)context.Items["ConfigInfo4AspnetUpload"];
 				htFiles.Add(System.IO.Path.GetFileNameWithoutExtension(newfilename),tempfileName);
-				context.Items[string.Intern("ConfigInfo4AspnetUpload")] = htFiles;
+				context.Items["ConfigInfo4AspnetUpload"] = htFiles;
 
-				byte[] temp = context.Request.ContentEncoding.GetBytes(strContent.ToCharArray());
+				byte[] temp = context.Request.ContentEncoding.GetBytes(strContent);
 				byte[] buffer = new byte[this.prequestheader.Length + arrBoundary.Length + temp.Length];
 				this.prequestheader.CopyTo(buffer,0);
 				Buffer.BlockCopy(arrBoundary,0,buffer,this.prequestheader.Length,arrBoundary.Length);
