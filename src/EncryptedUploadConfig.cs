@@ -17,27 +17,27 @@ namespace Sellafen.Web.Controls.Upload
 		public EncryptedUploadConfig(){}
 		public EncryptedUploadConfig(string encryptedString)
 		{
-			ParseStringAsNVC(DecryptToStringFromBase64(encryptedString));
+			ParseStringAsNVC(DecryptToStringFromHex(encryptedString));
 		}
 		public string EncryptedString
 		{
 			get
 			{
-				return HttpUtility.UrlEncode(EncryptToBase64FromString(GetString()));
+				return HttpUtility.UrlEncode(EncryptToHexFromString(GetString()));
 			}
 		}
 		public override string ToString()
 		{
 			return EncryptedString;
 		}
-		private string EncryptToBase64FromString(string inStr)
+		private string EncryptToHexFromString(string inStr)
 		{
 			byte[] inputByteArray = Encoding.UTF8.GetBytes(inStr);
 			// the site's machine key encrypts and signs it (as hex), so that a changed string is refused;
 			// Mono's MachineKey.Protect lets changed strings through, Encode with All does not
 			return MachineKey.Encode(inputByteArray, MachineKeyProtection.All);
 		}
-		private string DecryptToStringFromBase64(string str4decrypt)
+		private string DecryptToStringFromHex(string str4decrypt)
 		{
 			byte[] 	inByteArray = MachineKey.Decode(str4decrypt, MachineKeyProtection.All);
 			return Encoding.UTF8.GetString(inByteArray);
@@ -58,7 +58,7 @@ namespace Sellafen.Web.Controls.Upload
 			foreach(string strKey in this.AllKeys)
 			{
 				sb.Append(HttpUtility.UrlEncode(strKey));
-				sb.Append((char)61);
+				sb.Append('=');
 				sb.Append(HttpUtility.UrlEncode(this[strKey]));
 				sb.Append('&');
 			}
