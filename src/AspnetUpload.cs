@@ -48,7 +48,7 @@ namespace Sellafen.Web.Controls.Upload
 		private string strScript = @"<script language=""jscript"">function AspnetUpload_onClick(obj){window.open(obj.href+ ""&doNTFun=1&pmf1oY=le"" +obj.getAttribute(""pmf1oY""),""AspnetUpload_Win""+obj.getAttribute(""pmf1oY""),""dependent=yes,help=no,status=no,toolbar=no,width=720,height=430"");return false;}</script>";
 		private string strModelessScript = @"<script language=""jscript"">function AspnetUpload_onClick(obj){window.showModelessDialog(obj.href+ ""&doNTFun=1&pmf1oY=le"" +obj.getAttribute(""pmf1oY""),""AspnetUpload_Win"" + obj.getAttribute(""pmf1oY""),""help: no; toolbar=no; status:no;status=no;dialogheight:400px;dialogwidth:720px"");return false;}</script>";
 		private string uploadID = String.Empty;
-		private bool serverResolved = false;
+		private bool supportsModeless = false;
 		private string uploadFolder = String.Empty;
 		private int maxRequestLength = -1;
 
@@ -96,7 +96,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			if (String.Compare (HttpContext.Current.Request.Browser.Browser, "IE", true) == 0)
 			if (Convert.ToInt16 (HttpContext.Current.Request.Browser.MajorVersion) > 4)
-				serverResolved = true;
+				supportsModeless = true;
 			if (HttpContext.Current.Handler != null)
 				if (HttpContext.Current.Handler is Page)
 				{
@@ -581,7 +581,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -621,7 +621,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -660,7 +660,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -700,7 +700,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -747,7 +747,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -794,7 +794,7 @@ namespace Sellafen.Web.Controls.Upload
 		{
 			ExtractScriptResource ();
 
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -841,7 +841,7 @@ namespace Sellafen.Web.Controls.Upload
 		/// <param name="ButtonToUpload">Pass the upload file button to be clicked.</param>
 		public void RegisterModelessProgressBar (string ProgressBarUrl, System.Web.UI.WebControls.Button ButtonToUpload)
 		{
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -881,7 +881,7 @@ namespace Sellafen.Web.Controls.Upload
 		/// <param name="ButtonToUpload">Pass the upload file button to be clicked.</param>
 		public void RegisterModelessProgressBar (string ProgressBarUrl, System.Web.UI.WebControls.LinkButton ButtonToUpload)
 		{
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -919,7 +919,7 @@ namespace Sellafen.Web.Controls.Upload
 		/// <param name="ButtonToUpload">Pass the upload file button to be clicked.</param>
 		public void RegisterModelessProgressBar (string ProgressBarUrl, System.Web.UI.WebControls.ImageButton ButtonToUpload)
 		{
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -959,7 +959,7 @@ namespace Sellafen.Web.Controls.Upload
 		/// <param name="validateFunction">just write the function name. `required if you have client side validation fnction.`</param>
 		public void RegisterModelessProgressBar (string ProgressBarUrl, System.Web.UI.WebControls.Button ButtonToUpload, String validateFunction)
 		{
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -1007,7 +1007,7 @@ namespace Sellafen.Web.Controls.Upload
 		/// <param name="validateFunction">just write the function name. `required if you have client side validation fnction.`</param>
 		public void RegisterModelessProgressBar (string ProgressBarUrl, System.Web.UI.WebControls.LinkButton ButtonToUpload, String validateFunction)
 		{
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
@@ -1055,7 +1055,7 @@ namespace Sellafen.Web.Controls.Upload
 		/// <param name="validateFunction">just write the function name. `required if you have client side validation fnction.`</param>
 		public void RegisterModelessProgressBar (string ProgressBarUrl, System.Web.UI.WebControls.ImageButton ButtonToUpload, String validateFunction)
 		{
-			if (this.serverResolved)
+			if (this.supportsModeless)
 			{
 				this.uploadID = Guid.NewGuid().ToString();
 
